@@ -1279,7 +1279,11 @@ namespace InvoiceData
                 string strWebDatalrb = "";
                 string strWebDatazcfzb = "";
                 NSRJBXX.getSwjgdm(ref NSRJBXX.g_strSwjgdm);
-                NSRJBXX.loginGssb(KeyValue.ToString(), strTax, ref strWebDatajbxx, ref strWebDatacwfzr, ref strWebDatazsxm, ref strWebDatawzxx, ref axZsxm, ref axWzxx);
+                if (!NSRJBXX.loginGssb(KeyValue.ToString(), strTax, ref strWebDatajbxx, ref strWebDatacwfzr, ref strWebDatazsxm, ref strWebDatawzxx, ref axZsxm, ref axWzxx))
+                {
+                    LogLib.log.WriteLog("1", "内容", "", "登录电子税务局失败");
+                    return;
+                }
                 NSRJBXX.getLrb(strTax, ref strWebDatalrb, ref axLrb);
                 NSRJBXX.getZcfzb(strTax, ref strWebDatazcfzb, ref axZcfzb);
 

@@ -74,7 +74,7 @@ namespace InvoiceData
                 }
                 string text = AppDomain.CurrentDomain.BaseDirectory;
                 Directory.SetCurrentDirectory(text);
-                int num = text.LastIndexOf("\\");
+                int num = text.LastIndexOf(Path.DirectorySeparatorChar);
                 text = text.Substring(0, num);
                 if (process == null)
                 {
@@ -256,7 +256,7 @@ namespace InvoiceData
                 {
                     return false;
                 }
-                myCommand.Connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + strDbPath + ";Password=" + strPassword);
+                myCommand.Connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + strDbPath.Replace("\\", "/") + ";Password=" + strPassword);
                 myCommand.Connection.Open();
             }
             catch { }
@@ -282,7 +282,7 @@ namespace InvoiceData
                     return;
                 }
                 sqlite = new System.Data.SQLite.SQLiteCommand();
-                sqlite.Connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + filename + ";Password=");
+                sqlite.Connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + filename.Replace("\\", "/") + ";Password=");
                 sqlite.Connection.Open();
             }
             catch (Exception ex)
@@ -397,7 +397,7 @@ namespace InvoiceData
                 }
                 sqlite = new System.Data.SQLite.SQLiteCommand();
                 string passWord = UTool.HmacSHA256(strTax, "HMAC_KEY_PLACEHOLDER");
-                sqlite.Connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + filename + ";Password=" + passWord);
+                sqlite.Connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + filename.Replace("\\", "/") + ";Password=" + passWord);
                 sqlite.Connection.Open();
                 return true;
             }

@@ -1,0 +1,2 @@
+#!/bin/sh
+sqlite3 app.dll < databasensr.sql
