@@ -58,7 +58,7 @@ namespace InvoiceData
             StringBuilder strMsg = new StringBuilder(1024);
             if (!NSRJBXX.checkPassword(txtPassword.Text, strTax, strMsg))
             {
-                lblMsg.Text = "证书密码错误，未授权 " + strMsg;
+                lblMsg.Text = "未授权：" + strMsg;
                 return;
             }
             string strIniFile = Application.StartupPath + "\\RESOURCE\\ini\\tax.ini";
