@@ -162,24 +162,52 @@ namespace InvoiceData
             }
         }
 
-        public static int Execute(SQLiteConnection conn, string strSql, params object[] args)
+        /// <summary>
+        /// 本地库中最近的开票日期，读不到时为空
+        /// </summary>
+        public static string LastKprq(Func<SQLiteConnection> connect, string strTable)
         {
-            using (SQLiteCommand cmd = new SQLiteCommand(strSql, conn))
+            try
             {
-                for (int i = 0; i < args.Length; i++)
+                using (SQLiteConnection conn = connect())
+                using (SQLiteCommand cmd = new SQLiteCommand("select max(KPRQ) from " + strTable, conn))
                 {
-                    cmd.Parameters.AddWithValue("@p" + i, args[i]);
+                    object obj = cmd.ExecuteScalar();
+                    return obj == null ? "" : obj.ToString();
                 }
-                return cmd.ExecuteNonQuery();
+            }
+            catch (Exception ex)
+            {
+                log.WriteLog("1", "内容", "", "读取" + strTable + "开票日期失败：" + ex.Message);
+                return "";
             }
         }
 
-        public static string Scalar(SQLiteConnection conn, string strSql)
+        /// <summary>
+        /// 回写发票的发送标志 FSBZ
+        /// </summary>
+        public static bool WriteBack(Func<SQLiteConnection> connect, string strTable, List<string> lstFphm, int nState)
         {
-            using (SQLiteCommand cmd = new SQLiteCommand(strSql, conn))
+            try
             {
-                object obj = cmd.ExecuteScalar();
-                return obj == null ? "" : obj.ToString();
+                using (SQLiteConnection conn = connect())
+                {
+                    foreach (string strFphm in lstFphm)
+                    {
+                        using (SQLiteCommand cmd = new SQLiteCommand("update " + strTable + " set FSBZ=@state where FPHM=@fphm", conn))
+                        {
+                            cmd.Parameters.AddWithValue("@state", nState);
+                            cmd.Parameters.AddWithValue("@fphm", strFphm);
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                log.WriteLog("1", "内容", "", "回写" + strTable + "失败：" + ex.Message);
+                return false;
             }
         }
     }
@@ -201,18 +229,7 @@ namespace InvoiceData
 
         public static string GetLastDateXxfp(string strTax, string strMachine)
         {
-            try
-            {
-                using (SQLiteConnection conn = Connect(strTax, strMachine))
-                {
-                    return DataTableToSQLte.Scalar(conn, "select max(KPRQ) from XXFP");
-                }
-            }
-            catch (Exception ex)
-            {
-                log.WriteLog("1", "内容", "", "读取销项发票日期失败：" + ex.Message);
-                return "";
-            }
+            return DataTableToSQLte.LastKprq(() => Connect(strTax, strMachine), "XXFP");
         }
 
         /// <summary>
@@ -260,22 +277,7 @@ namespace InvoiceData
 
         public static bool WriteBackXxfp(List<string> lstFphm, string strTax, string strMachine, int nState)
         {
-            try
-            {
-                using (SQLiteConnection conn = Connect(strTax, strMachine))
-                {
-                    foreach (string strFphm in lstFphm)
-                    {
-                        DataTableToSQLte.Execute(conn, "update XXFP set FSBZ=@p0 where FPHM=@p1", nState, strFphm);
-                    }
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                log.WriteLog("1", "内容", "", "回写销项发票失败：" + ex.Message);
-                return false;
-            }
+            return DataTableToSQLte.WriteBack(() => Connect(strTax, strMachine), "XXFP", lstFphm, nState);
         }
     }
 
@@ -292,18 +294,7 @@ namespace InvoiceData
 
         public static string GetLastDateJxfp(string strTax)
         {
-            try
-            {
-                using (SQLiteConnection conn = Connect(strTax))
-                {
-                    return DataTableToSQLte.Scalar(conn, "select max(KPRQ) from JXFP");
-                }
-            }
-            catch (Exception ex)
-            {
-                log.WriteLog("1", "内容", "", "读取进项发票日期失败：" + ex.Message);
-                return "";
-            }
+            return DataTableToSQLte.LastKprq(() => Connect(strTax), "JXFP");
         }
 
         /// <summary>
@@ -333,22 +324,7 @@ namespace InvoiceData
 
         public static bool WriteBackJxfp(List<string> lstFphm, string strTax, int nState)
         {
-            try
-            {
-                using (SQLiteConnection conn = Connect(strTax))
-                {
-                    foreach (string strFphm in lstFphm)
-                    {
-                        DataTableToSQLte.Execute(conn, "update JXFP set FSBZ=@p0 where FPHM=@p1", nState, strFphm);
-                    }
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                log.WriteLog("1", "内容", "", "回写进项发票失败：" + ex.Message);
-                return false;
-            }
+            return DataTableToSQLte.WriteBack(() => Connect(strTax), "JXFP", lstFphm, nState);
         }
 
         public static bool WriteBackJxfp(List<JXINVOICE> lst, string strTax, int nState)
